@@ -86,10 +86,10 @@ namespace SenseSDKDemo
         /// </summary>
         public string SYSTEM_CONNECTION_TYPE = "unknown";
         /// <summary>
-        /// CodeBase gives the folder the assembly runs from. Every data path is built by appending
+        /// Location gives the folder the assembly runs from. Every data path is built by appending
         /// "\\DATA\\..." to it, and _isInDataFolder checks paths against the same prefix.
         /// </summary>
-        public string APP_PATH = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+        public string APP_PATH = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
         // System
         private MainMenu mnuMain;
@@ -158,12 +158,13 @@ namespace SenseSDKDemo
         private IImage _getIImageFromResource(string resource)
         {
             // The resource name is built as "SenseSDKDemo.Resources.<name>.png", so resource files
-            // must sit in Resources and keep the .png extension. The cast assumes the resource
-            // stream is a MemoryStream.
+            // must sit in Resources and keep the .png extension. The resource stream is copied
+            // into a MemoryStream for its buffer.
             IImage retVal;
 
-            using (MemoryStream strm = (MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("SenseSDKDemo.Resources." + resource + ".png"))
+            using (MemoryStream strm = new MemoryStream())
             {
+                System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("SenseSDKDemo.Resources." + resource + ".png").CopyTo(strm);
                 ImagingFactory.GetImaging().CreateImageFromBuffer(strm.GetBuffer(), (uint)strm.Length, BufferDisposalFlag.BufferDisposalFlagNone, out retVal);
             }
 
@@ -885,9 +886,9 @@ namespace SenseSDKDemo
             SensePanelItem panelItem10 = new SensePanelItem("PSNID"+name);
             if (System.IO.File.Exists(APP_PATH + "\\DATA\\AVATAR\\" + name + ".png") == true)
             {
-                // new Bitmap(path) keeps the file open while the bitmap exists, so the downloader
+                // The bitmap keeps the file's stream open while it exists, so the downloader
                 // cannot overwrite this avatar until then.
-                panelItem10.Thumbnail = new Bitmap(APP_PATH + "\\DATA\\AVATAR\\" + name + ".png");
+                panelItem10.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\AVATAR\\" + name + ".png"));
             }
             else
             {
@@ -1158,23 +1159,23 @@ namespace SenseSDKDemo
                     }
                     if (tmp[0] == "platinum")
                     {
-                        panelItemx.Thumbnail = new Bitmap(APP_PATH + "\\DATA\\vp" + qualitysuf + ".ttg");
+                        panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\vp" + qualitysuf + ".ttg"));
                     }
                     else if (tmp[0] == "gold")
                     {
-                        panelItemx.Thumbnail = new Bitmap(APP_PATH + "\\DATA\\vg" + qualitysuf + ".ttg");
+                        panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\vg" + qualitysuf + ".ttg"));
                     }
                     else if (tmp[0] == "silver")
                     {
-                        panelItemx.Thumbnail = new Bitmap(APP_PATH + "\\DATA\\vs" + qualitysuf + ".ttg");
+                        panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\vs" + qualitysuf + ".ttg"));
                     }
                     else if (tmp[0] == "bronze")
                     {
-                        panelItemx.Thumbnail = new Bitmap(APP_PATH + "\\DATA\\vb" + qualitysuf + ".ttg");
+                        panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\vb" + qualitysuf + ".ttg"));
                     }
                     else if (tmp[0] == "hidden")
                     {
-                        panelItemx.Thumbnail = new Bitmap(APP_PATH + "\\DATA\\vh.ttg");
+                        panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\vh.ttg"));
                     }
                           
                         
@@ -1384,15 +1385,15 @@ namespace SenseSDKDemo
                     // belongs to.
                     tempthumbarray[countChangeThumbs, 3] = "GAME" + loop.ToString();
                     tempthumbarray[countChangeThumbs, 4] = "UNPROCESSED";
-                    panelItemx.Thumbnail = new Bitmap( APP_PATH + "\\DATA\\vdg.ttg");
+                    panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\vdg.ttg"));
                 }
                 else
                 {
-                    panelItemx.Thumbnail = new Bitmap(APP_PATH + "\\DATA\\vno.ttg");
+                    panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\vno.ttg"));
                 }
                 else
                 {
-                    panelItemx.Thumbnail = new Bitmap(APP_PATH+"\\DATA\\GAME\\" + tmp[7] + ".png");
+                    panelItemx.Thumbnail = new Bitmap(File.OpenRead(APP_PATH+"\\DATA\\GAME\\" + tmp[7] + ".png"));
                 }
                 
 

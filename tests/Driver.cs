@@ -1,0 +1,96 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using StedySoft.SenseSDK;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SenseSDKDemo.Tests
+{
+    /// <summary>Starts the program's form on a copy of the shipped DATA folder and drives it as a user does.</summary>
+    internal sealed class Driver : IDisposable
+    {
+        public readonly string AppPath = Path.Combine(Path.GetTempPath(), "ttg-test-" + Guid.NewGuid().ToString("N"));
+        public frmListDemo Form;
+
+        public Driver()
+        {
+            Directory.CreateDirectory(Data(""));
+            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DATA")))
+            {
+                File.Copy(file, Data(Path.GetFileName(file)));
+            }
+        }
+
+        public string Data(string name)
+        {
+            return Path.Combine(AppPath, "DATA", name);
+        }
+
+        /// <summary>Writes settings.xml for the user with the switches given as "TAG=1" pairs.</summary>
+        public void Settings(string psnid, params string[] switches)
+        {
+            string xml = File.ReadAllText(Data("settings.xml")).Replace("<PSNID>-</PSNID>", "<PSNID>" + psnid + "</PSNID>");
+            foreach (string tag in switches)
+            {
+                xml = xml.Replace("<" + tag + ">0<", "<" + tag + ">1<");
+            }
+            File.WriteAllText(Data("settings.xml"), xml);
+        }
+
+        public void Base(string psnid, string level, string progress, string b, string s, string g, string p)
+        {
+            File.WriteAllText(Data(psnid + "_base.xml"), "<DATA><PSNID>" + psnid + "</PSNID><LEVEL>" + level + "</LEVEL><PROGRESS>" + progress
+                + "</PROGRESS><BRONZE>" + b + "</BRONZE><SILVER>" + s + "</SILVER><GOLD>" + g + "</GOLD><PLATINUM>" + p + "</PLATINUM></DATA>");
+        }
+
+        public frmListDemo Start()
+        {
+            Form = new frmListDemo();
+            Form.APP_PATH = AppPath;
+            Form.Show();
+            Application.DoEvents();
+            return Form;
+        }
+
+        public SenseListControl List
+        {
+            get { return Form.Controls.OfType<SenseListControl>().Single(); }
+        }
+
+        public SensePanelItem Item(string name)
+        {
+            return List[name] as SensePanelItem;
+        }
+
+        /// <summary>Presses and releases the mouse near the right end of the named row.</summary>
+        public void Click(string name)
+        {
+            Rectangle row = Item(name).ClientRectangle;
+            MouseEventArgs at = new MouseEventArgs(MouseButtons.Left, 1, row.Right - 20, row.Top + row.Height / 2, 0);
+            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+            {
+                typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(List, new object[] { at });
+            }
+            Application.DoEvents();
+        }
+
+        public void Back()
+        {
+            Form.Menu.MenuItems[0].PerformClick();
+        }
+
+        public void Dispose()
+        {
+            if (Form != null && !Form.IsDisposed)
+            {
+                Form.Dispose();
+            }
+            Directory.Delete(AppPath, true);
+        }
+    }
+}
