@@ -2,9 +2,11 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using StedySoft.SenseSDK;
+using TrophyDataService;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,6 +16,13 @@ namespace SenseSDKDemo.Tests
     /// <summary>Starts the program's form on a copy of the shipped DATA folder and drives it as a user does.</summary>
     internal sealed class Driver : IDisposable
     {
+        private static readonly Lazy<int> s_servicePort = new Lazy<int>(() =>
+        {
+            int port = new TrophyDataServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample")).Start(0);
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            return port;
+        });
+
         public readonly string AppPath = Path.Combine(Path.GetTempPath(), "ttg-test-" + Guid.NewGuid().ToString("N"));
         public frmListDemo Form;
 
@@ -46,6 +55,24 @@ namespace SenseSDKDemo.Tests
         {
             File.WriteAllText(Data(psnid + "_base.xml"), "<DATA><PSNID>" + psnid + "</PSNID><LEVEL>" + level + "</LEVEL><PROGRESS>" + progress
                 + "</PROGRESS><BRONZE>" + b + "</BRONZE><SILVER>" + s + "</SILVER><GOLD>" + g + "</GOLD><PLATINUM>" + p + "</PLATINUM></DATA>");
+        }
+
+        /// <summary>Sends the program's downloads to the trophy-data stand-in serving the sample players.</summary>
+        public static void UseService()
+        {
+            Assert.True(s_servicePort.Value > 0);
+        }
+
+        /// <summary>Lets the form's background thread work until the condition holds.</summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(15);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            Assert.True(condition());
         }
 
         public frmListDemo Start()

@@ -1,0 +1,72 @@
+using System.IO;
+using System.Linq;
+using Microsoft.WindowsMobile.Status;
+using Xunit;
+
+namespace SenseSDKDemo.Tests
+{
+    public class DownloadTests
+    {
+        [Fact]
+        public void AutosyncQueuesUserAndFriendsAndTheBackgroundThreadDownloadsThem()
+        {
+            Driver.UseService();
+            using (Driver app = new Driver())
+            {
+                app.Settings("Alice", "CELLAUTOSYNCUSER", "CELLAUTOSYNCFRIENDS", "CELLDOWNLOADGAMETHUMBS");
+                app.Base("Alice", "1", "0", "0", "0", "0", "0");
+                File.WriteAllText(app.Data("Alice_friends.xml"), "<DATA><FRIEND>Bob</FRIEND></DATA>");
+                frmListDemo form = app.Start();
+
+                string[,] queue = form.THREAD_SYSTEM_DOWNLOAD_XML;
+                Assert.Equal(new[] { "Alice_base.xml", "Alice_games.xml", "Bob_base.xml", "Bob_games.xml" },
+                    Enumerable.Range(0, queue.GetLength(0)).Select(row => Path.GetFileName(queue[row, 2].Replace('\\', '/'))));
+                Assert.Equal("http://trophydata.example/ttg_gamelist.php?id=Bob", queue[3, 1]);
+                Driver.WaitFor(() => Enumerable.Range(0, 4).All(row => queue[row, 4] == "DONE"));
+                Driver.WaitFor(() => form.THREAD_SYSTEM_DOWNLOAD_THUMBS[0, 4] == "DONE");
+
+                Assert.Equal("7", form.USER_LEVEL);
+                Assert.Contains("<GAME>2###Deep Dive###100###1###1###0###0###deepdive</GAME>", File.ReadAllText(app.Data("Bob_games.xml")));
+                Assert.True(File.Exists(app.Data("Alice_games.xml")) && File.Exists(app.Data("Bob_base.xml")));
+                Assert.True(File.Exists(app.Data("AVATAR/Alice.png")));
+            }
+        }
+
+        [Fact]
+        public void ForceDataUpdateDownloadsAndShowsTheNewStats()
+        {
+            Driver.UseService();
+            using (Driver app = new Driver())
+            {
+                app.Settings("Alice");
+                app.Base("Alice", "1", "0", "0", "0", "0", "0");
+                app.Start();
+                app.Click("DataUpdate");
+
+                Assert.Equal("LVL 7  60%  3 B  1 S  2 G  0 P", app.Item("PSNIDAlice").SecondaryText);
+                Assert.True(File.Exists(app.Data("Alice_games.xml")));
+                Assert.True(File.Exists(app.Data("AVATAR/Alice.png")));
+            }
+        }
+
+        [Fact]
+        public void ConnectionChangeSetsTypeAndRewritesTheUpdateRow()
+        {
+            using (Driver app = new Driver())
+            {
+                app.Start();
+                try
+                {
+                    SystemState.ConnectionsDesktopCount = 1;
+
+                    Assert.Equal("DESKTOP", app.Form.SYSTEM_CONNECTION_TYPE);
+                    Assert.Equal("Current connection: DESKTOP", app.Item("DataUpdate").SecondaryText);
+                }
+                finally
+                {
+                    SystemState.ConnectionsDesktopCount = 0;
+                }
+            }
+        }
+    }
+}
