@@ -35,6 +35,15 @@ namespace SenseSDKDemo.Tests
             }
         }
 
+        /// <summary>A driver for the sample player Alice, with a base file and the given switches on.</summary>
+        public static Driver Alice(params string[] switches)
+        {
+            Driver app = new Driver();
+            app.Settings("Alice", switches);
+            app.Base("Alice", "7", "60", "3", "1", "2", "0");
+            return app;
+        }
+
         public string Data(string name)
         {
             return Path.Combine(AppPath, "DATA", name);
@@ -75,6 +84,29 @@ namespace SenseSDKDemo.Tests
             Assert.True(condition());
         }
 
+        public void Games(string psnid, params string[] records)
+        {
+            File.WriteAllText(Data(psnid + "_games.xml"), "<DATA><GAME>" + string.Join("</GAME><GAME>", records) + "</GAME></DATA>");
+        }
+
+        /// <summary>Writes a one-colour PNG into DATA, so that a test can tell which image a row shows.</summary>
+        public void Picture(string name, Color color)
+        {
+            using (Bitmap bitmap = new Bitmap(4, 4))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    g.Clear(color);
+                }
+                bitmap.Save(Data(name), System.Drawing.Imaging.ImageFormat.Png);
+            }
+        }
+
+        public static Color Colour(SensePanelItem item)
+        {
+            return ((Bitmap)item.Thumbnail).GetPixel(1, 1);
+        }
+
         public frmListDemo Start()
         {
             Form = new frmListDemo();
@@ -104,6 +136,12 @@ namespace SenseSDKDemo.Tests
                 typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(List, new object[] { at });
             }
             Application.DoEvents();
+        }
+
+        /// <summary>Types the text into the screen's text box.</summary>
+        public void Type(string text)
+        {
+            List.Controls.OfType<TextBox>().Single().Text = text;
         }
 
         public void Back()
