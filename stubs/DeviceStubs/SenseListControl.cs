@@ -373,7 +373,7 @@ namespace StedySoft.SenseSDK
         public delegate void ClickEventHandler(object Sender);
 
         private string _secondaryText = "";
-        private int _height = 60;
+        private int _height = 44;
         private bool _visible = true;
         private bool _enabled = true;
         private SenseFont.PanelTextLineHeight? _primaryLineHeight;
@@ -491,7 +491,10 @@ namespace StedySoft.SenseSDK
                 }
                 text = new Rectangle(text.X, text.Y + primaryHeight, text.Width, text.Height - primaryHeight);
             }
-            Painter.DrawText(g, SecondaryText.Trim(' '), font, Enabled ? Color.DimGray : Color.Gray, text, Align(SecondaryTextAlignment));
+            using (Font small = new Font(font.FontFamily, font.Size * 0.85f))
+            {
+                Painter.DrawText(g, SecondaryText.Trim(' '), small, Enabled ? Color.DimGray : Color.Gray, text, Align(SecondaryTextAlignment));
+            }
             if (ShowSeparator)
             {
                 g.DrawLine(Pens.LightGray, r.Left, r.Bottom - 1, r.Right, r.Bottom - 1);
@@ -536,7 +539,7 @@ namespace StedySoft.SenseSDK
             : base(name)
         {
             PrimaryText = text;
-            Height = 28;
+            Height = 24;
         }
 
         internal override void Paint(Graphics g, Font font, bool pressed)
