@@ -97,10 +97,8 @@ namespace StedySoft.SenseSDK
         {
             if (control is TextBoxBase)
             {
-                InputPanel panel = new InputPanel(null);
-                control.GotFocus += delegate { panel.Enabled = true; };
-                control.LostFocus += delegate { panel.Enabled = false; };
-                control.Disposed += delegate { panel.Dispose(); };
+                control.GotFocus += delegate { InputPanel.Show(true); };
+                control.LostFocus += delegate { InputPanel.Show(false); };
             }
             control.ControlAdded += delegate(object sender, ControlEventArgs e) { Watch(e.Control); };
             foreach (Control child in control.Controls)

@@ -691,11 +691,22 @@ namespace StedySoft.SenseSDK
             get { return 50; }
         }
 
+        /// <summary>The mark drawn in the box while checked.</summary>
+        internal virtual string Mark
+        {
+            get { return "X"; }
+        }
+
+        internal virtual void Toggle()
+        {
+            Status = Status == ItemStatus.Checked ? ItemStatus.Normal : ItemStatus.Checked;
+        }
+
         internal override void HandleClick(Point point)
         {
             if (Enabled)
             {
-                Status = Status == ItemStatus.Checked ? ItemStatus.Normal : ItemStatus.Checked;
+                Toggle();
             }
             base.HandleClick(point);
         }
@@ -703,51 +714,33 @@ namespace StedySoft.SenseSDK
         internal override void Paint(Graphics g, Font font, bool pressed)
         {
             base.Paint(g, font, pressed);
-            PaintStateBox(g, font, Status == ItemStatus.Checked ? "X" : "", Status == ItemStatus.Checked);
+            PaintStateBox(g, font, Status == ItemStatus.Checked ? Mark : "", Status == ItemStatus.Checked);
         }
     }
 
     /// <summary>A row with a radio button; a click selects it and clears the other radio rows.</summary>
-    public class SensePanelRadioItem : SensePanelItem
+    public class SensePanelRadioItem : SensePanelCheckboxItem
     {
-        private ItemStatus _status = ItemStatus.Normal;
-
         public SensePanelRadioItem(string name)
             : base(name)
         {
         }
 
-        public ItemStatus Status
+        internal override string Mark
         {
-            get { return _status; }
-            set { _status = value; Changed(); }
+            get { return "o"; }
         }
 
-        internal override int RightReserve
+        internal override void Toggle()
         {
-            get { return 50; }
-        }
-
-        internal override void HandleClick(Point point)
-        {
-            if (Enabled && List != null)
+            for (int i = 0; List != null && List[i] != null; i++)
             {
-                for (int i = 0; List[i] != null; i++)
+                SensePanelRadioItem radio = List[i] as SensePanelRadioItem;
+                if (radio != null)
                 {
-                    SensePanelRadioItem radio = List[i] as SensePanelRadioItem;
-                    if (radio != null)
-                    {
-                        radio.Status = radio == this ? ItemStatus.Checked : ItemStatus.Normal;
-                    }
+                    radio.Status = radio == this ? ItemStatus.Checked : ItemStatus.Normal;
                 }
             }
-            base.HandleClick(point);
-        }
-
-        internal override void Paint(Graphics g, Font font, bool pressed)
-        {
-            base.Paint(g, font, pressed);
-            PaintStateBox(g, font, Status == ItemStatus.Checked ? "o" : "", Status == ItemStatus.Checked);
         }
     }
 

@@ -31,18 +31,21 @@ namespace Microsoft.WindowsCE.Forms
         public bool Enabled
         {
             get { return s_enabled; }
-            set
+            set { Show(value); }
+        }
+
+        /// <summary>Shows or hides the soft keyboard, telling every panel when that changes.</summary>
+        internal static void Show(bool shown)
+        {
+            if (s_enabled == shown)
             {
-                if (s_enabled == value)
-                {
-                    return;
-                }
-                s_enabled = value;
-                EventHandler handlers = s_enabledChanged;
-                if (handlers != null)
-                {
-                    handlers(this, EventArgs.Empty);
-                }
+                return;
+            }
+            s_enabled = shown;
+            EventHandler handlers = s_enabledChanged;
+            if (handlers != null)
+            {
+                handlers(null, EventArgs.Empty);
             }
         }
 
