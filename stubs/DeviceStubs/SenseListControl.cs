@@ -66,7 +66,7 @@ namespace StedySoft.SenseSDK
         public ISenseListItem FocusedItem { get; set; }
 
         /// <summary>The "more" item whose sub-list was opened last; ShowParent returns to it.</summary>
-        public ISenseListItem ParentFocusedItem { get; private set; }
+        public ISenseListItem ParentFocusedItem { get; internal set; }
 
         /// <summary>When set, a drag moves the list by half the finger's movement.</summary>
         public bool IsSecondaryScrollType { get; set; }
@@ -205,11 +205,6 @@ namespace StedySoft.SenseSDK
             {
                 SetScroll(_scroll - parent.ClientRectangle.Top, false);
             }
-        }
-
-        internal void OpenSubList(SensePanelItem item)
-        {
-            ParentFocusedItem = item;
         }
 
         /// <summary>Lays the items out again and repaints, unless the list is being updated.</summary>
@@ -761,7 +756,7 @@ namespace StedySoft.SenseSDK
         {
             if (Enabled && List != null)
             {
-                List.OpenSubList(this);
+                List.ParentFocusedItem = this;
             }
             base.HandleClick(point);
         }

@@ -51,11 +51,6 @@ namespace TrophyDataService
             return ((IPEndPoint)_listener.LocalEndpoint).Port;
         }
 
-        public void Stop()
-        {
-            _listener.Stop();
-        }
-
         private void Accept()
         {
             try
@@ -68,10 +63,7 @@ namespace TrophyDataService
             }
             catch (SocketException)
             {
-                // Stop() closes the listener.
-            }
-            catch (ObjectDisposedException)
-            {
+                // The listener was closed as the process ends.
             }
         }
 
