@@ -1992,9 +1992,11 @@ namespace SenseSDKDemo
             ws = (HttpWebResponse)wr.GetResponse();
 
             Stream strResponse = ws.GetResponseStream();
-             // FileMode.Create truncates an existing file first. If the download fails partway, a
-             // partial file remains, and later File.Exists checks treat it as cached.
-             FileStream fs = new FileStream(localFile, FileMode.Create);
+             // A target held open elsewhere (an avatar on screen) is refused before it is touched;
+             // any other is emptied first. If the download fails partway, a partial file remains,
+             // and later File.Exists checks treat it as cached.
+             FileStream fs = new FileStream(localFile, FileMode.OpenOrCreate);
+             fs.SetLength(0);
 
                 byte[] barrData = new byte[65536];
                 int iBytesRead = strResponse.Read(barrData, 0, barrData.Length);

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using Microsoft.WindowsMobile.Status;
@@ -40,12 +41,18 @@ namespace SenseSDKDemo.Tests
             {
                 app.Settings("Alice");
                 app.Base("Alice", "1", "0", "0", "0", "0", "0");
+                Directory.CreateDirectory(app.Data("AVATAR"));
+                app.Picture("AVATAR/Alice.png", Color.Red);
                 app.Start();
+                Assert.Equal(Color.Red.ToArgb(), Driver.Colour(app.Item("PSNIDAlice")).ToArgb());
                 app.Click("DataUpdate");
 
                 Assert.Equal("LVL 7  60%  3 B  1 S  2 G  0 P", app.Item("PSNIDAlice").SecondaryText);
                 Assert.True(File.Exists(app.Data("Alice_games.xml")));
-                Assert.True(File.Exists(app.Data("AVATAR/Alice.png")));
+                using (Bitmap avatar = new Bitmap(new MemoryStream(File.ReadAllBytes(app.Data("AVATAR/Alice.png")))))
+                {
+                    Assert.Equal(Color.Red.ToArgb(), avatar.GetPixel(1, 1).ToArgb());
+                }
             }
         }
 
