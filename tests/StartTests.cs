@@ -65,7 +65,7 @@ namespace SenseSDKDemo.Tests
                 InputPanel.PanelHeight = Screen.PrimaryScreen.Bounds.Height - bottomOnForm + 30;
                 try
                 {
-                    app.Click("PSNID_input");
+                    app.List.Controls.OfType<TextBox>().Single().Focus();
                     Assert.Equal(top - 30, box.ClientRectangle.Top);
 
                     app.Click("PSNID-");

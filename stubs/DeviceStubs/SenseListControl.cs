@@ -555,6 +555,14 @@ namespace StedySoft.SenseSDK
         {
             LabelText = "";
             Height = 50;
+            // Subscribed before the input panel's watch, so the row is focused when the panel opens.
+            _box.GotFocus += delegate
+            {
+                if (List != null)
+                {
+                    List.FocusedItem = this;
+                }
+            };
         }
 
         public string LabelText { get; set; }
