@@ -886,9 +886,11 @@ namespace SenseSDKDemo
             SensePanelItem panelItem10 = new SensePanelItem("PSNID"+name);
             if (System.IO.File.Exists(APP_PATH + "\\DATA\\AVATAR\\" + name + ".png") == true)
             {
-                // The bitmap keeps the file's stream open while it exists, so the downloader
-                // cannot overwrite this avatar until then.
-                panelItem10.Thumbnail = new Bitmap(File.OpenRead(APP_PATH + "\\DATA\\AVATAR\\" + name + ".png"));
+                // The bitmap keeps the file's stream open while it exists (its Tag holds the stream,
+                // which Mono's Bitmap drops), so the downloader cannot overwrite this avatar until then.
+                Stream avatar = File.OpenRead(APP_PATH + "\\DATA\\AVATAR\\" + name + ".png");
+                panelItem10.Thumbnail = new Bitmap(avatar);
+                panelItem10.Thumbnail.Tag = avatar;
             }
             else
             {
