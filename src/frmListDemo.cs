@@ -1997,7 +1997,17 @@ namespace SenseSDKDemo
              // A target held open elsewhere (an avatar on screen) is refused before it is touched;
              // any other is emptied first. If the download fails partway, a partial file remains,
              // and later File.Exists checks treat it as cached.
-             FileStream fs = new FileStream(localFile, FileMode.OpenOrCreate);
+             FileStream fs;
+             try
+             {
+                 fs = new FileStream(localFile, FileMode.OpenOrCreate);
+             }
+             catch
+             {
+                 // The response is closed, or it keeps its connection and later downloads wait for it.
+                 strResponse.Close();
+                 throw;
+             }
              fs.SetLength(0);
 
                 byte[] barrData = new byte[65536];

@@ -49,6 +49,10 @@ namespace SenseSDKDemo.Tests
 
                 Assert.Equal("LVL 7  60%  3 B  1 S  2 G  0 P", app.Item("PSNIDAlice").SecondaryText);
                 Assert.True(File.Exists(app.Data("Alice_games.xml")));
+                // The refused avatar download must not keep its connection, or the next update waits on it.
+                File.Delete(app.Data("Alice_games.xml"));
+                app.Click("DataUpdate");
+                Assert.True(File.Exists(app.Data("Alice_games.xml")));
                 using (Bitmap avatar = new Bitmap(new MemoryStream(File.ReadAllBytes(app.Data("AVATAR/Alice.png")))))
                 {
                     Assert.Equal(Color.Red.ToArgb(), avatar.GetPixel(1, 1).ToArgb());
