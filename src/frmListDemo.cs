@@ -32,9 +32,9 @@ namespace SenseSDKDemo
         public string[,] THREAD_SYSTEM_DOWNLOAD_THUMBS = null;
         /// <summary>
         /// Download queue read by BackgroundDownload. Column 1 holds the URL, column 2 the local
-        /// path, column 3 an optional list item name, and column 4 the state "UNPROCESSED" or
-        /// "DONE"; column 0 is never used. Rows are only picked up when column 4 is exactly
-        /// "UNPROCESSED", so rows left null are skipped.
+        /// path, column 3 an optional list item name, and column 4 the state "UNPROCESSED",
+        /// "DONE" or "FAILED"; column 0 is never used. Rows are only picked up when column 4 is
+        /// exactly "UNPROCESSED", so rows left null are skipped.
         /// </summary>
         public string[,] THREAD_SYSTEM_DOWNLOAD_XML = null;
         #region System Components
@@ -209,8 +209,8 @@ namespace SenseSDKDemo
             }
             
             // Settings must load before base info, because load_base_info builds its file name
-            // from USER_PSNID. Both throw if settings.xml or the user's _base.xml is missing or
-            // lacks a tag.
+            // from USER_PSNID. load_settings throws if settings.xml is missing or lacks a tag;
+            // without the user's _base.xml the statistics stay "-".
             load_settings();
             load_base_info();
             // && binds tighter than ||, so this reads (WLAN setting on and WLAN or desktop link)
@@ -492,12 +492,17 @@ namespace SenseSDKDemo
             }
         }
         /// <summary>
-        /// Removes every FRIEND entry whose text exactly matches the textbox. It loads the friends
-        /// file without checking that it exists, so Load throws if no friend was ever added.
+        /// Removes every FRIEND entry whose text exactly matches the textbox. With no friends file,
+        /// no friend was ever added, so the ID is not in the list.
         /// </summary>
         private void OnButtonItemClickRemoveFriend(object Sender)
         {
             SensePanelTextboxItem senseInputfield = senseListCtrl["FRIENDADDREM_input"] as SensePanelTextboxItem;
+            if (System.IO.File.Exists(APP_PATH + "\\DATA\\" + USER_PSNID + "_friends.xml") == false)
+            {
+                senseInputfield.Text = "[ " + senseInputfield.Text + " ] not in Friend-List";
+                return;
+            }
             XmlDocument doc = new XmlDocument();
             doc.Load(APP_PATH + "\\DATA\\" + USER_PSNID + "_friends.xml");
             XmlNodeList nodelist = doc.GetElementsByTagName("FRIEND");
@@ -712,10 +717,13 @@ namespace SenseSDKDemo
         /// <summary>
         /// Downloads in the foreground, on the UI thread: "BASE" fetches base XML and avatar,
         /// "GAME" fetches the game list, "BOTH" fetches all three. It first redraws the list as a
-        /// status screen, and each download fails silently on its own.
+        /// status screen. Each download fails on its own; it returns false when the base info or
+        /// the game list failed. The avatar is not counted: the one on screen holds its file, so its
+        /// download is refused.
         /// </summary>
-        private void download_info(string what,string who)
+        private bool download_info(string what,string who)
         {
+            bool downloaded = true;
             senseListCtrl.Clear();
             senseListCtrl.BeginUpdate();
             draw_psnid_info(USER_PSNID, "USER");
@@ -739,7 +747,7 @@ namespace SenseSDKDemo
                 {
                     DownloadFile(APP_PATH + "\\DATA\\" + who + "_base.xml", "http://trophydata.example/ttg_baseinfo.php?id=" + who);
                 }
-                catch { }
+                catch { downloaded = false; }
                 finally { }
                 try
                 {
@@ -757,9 +765,10 @@ namespace SenseSDKDemo
                  {
                    DownloadFile(APP_PATH + "\\DATA\\" + who + "_games.xml", "http://trophydata.example/ttg_gamelist.php?id=" + who);
                  }  
-                catch { }
+                catch { downloaded = false; }
                 finally { }
            }
+            return downloaded;
         }
 
         #endregion
@@ -798,10 +807,14 @@ namespace SenseSDKDemo
         /// <summary>
         /// Loads the user's statistics from &lt;USER_PSNID&gt;_base.xml. USER_PSNID is also
         /// replaced by the PSNID stored in the file, so the case of the ID can change after this
-        /// call.
+        /// call. With no file (its download failed), the statistics keep their values.
         /// </summary>
         private void load_base_info()
         {
+            if (System.IO.File.Exists(APP_PATH + "\\DATA\\" + USER_PSNID + "_base.xml") == false)
+            {
+                return;
+            }
             XmlDocument tempxml = new XmlDocument();
             tempxml.Load(APP_PATH + "\\DATA\\" + USER_PSNID + "_base.xml");
 
@@ -1045,8 +1058,7 @@ namespace SenseSDKDemo
             draw_head();
 
 
-            // When the download failed and no file exists, only the header is drawn, and EndUpdate
-            // below is never reached for this BeginUpdate.
+            // When the download failed and no file exists, only the header is drawn.
             if (System.IO.File.Exists(APP_PATH + "\\DATA\\" + user + "_" + game + ".xml"))
             {
                 XmlDocument doc = new XmlDocument();
@@ -1090,7 +1102,15 @@ namespace SenseSDKDemo
                     if (System.IO.File.Exists(APP_PATH + "\\DATA\\" + USER_PSNID + "_" + game + ".xml") == true)
                     {
                         XmlDocument doccomparer = new XmlDocument();
-                        doccomparer.Load(APP_PATH + "\\DATA\\" + USER_PSNID + "_" + game + ".xml");
+                        try
+                        {
+                            doccomparer.Load(APP_PATH + "\\DATA\\" + USER_PSNID + "_" + game + ".xml");
+                        }
+                        catch
+                        {
+                            // An unreadable own list gives no "Y:" dates.
+                            doccomparer = new XmlDocument();
+                        }
                         XmlNodeList trophylistcomparer = doccomparer.GetElementsByTagName("TROPHY");
                         foundcomparer = trophylistcomparer.Count;
                         tmpcomparer = new string[trophylistcomparer.Count];
@@ -1212,10 +1232,9 @@ namespace SenseSDKDemo
                                 panelItemy.SecondaryText = "                                       F:              -";
                             }
                             string sectxt = "\n                                       Y:              -";
-                            // Indexing the user's list by the friend's trophy position assumes the
-                            // user has at least as many entries. The lookup after this matches by
-                            // name instead.
-                            if (tmpcomparer[loop] != null)
+                            // Only positions the user's list also has get a "Y:" line; the lookup
+                            // after this matches by name.
+                            if (loop < tmpcomparer.Length)
                             {
                                 for (int loop2 = 0; loop2 < tmpcomparer.Length; loop2++)
                                 {
@@ -1263,8 +1282,8 @@ namespace SenseSDKDemo
                     panelItemxx.ShowSeparator = true;
                     senseListCtrl.AddItem(panelItemxx);
                 }
-                senseListCtrl.EndUpdate();
             }
+            senseListCtrl.EndUpdate();
         }
         
         /// <summary>
@@ -1325,8 +1344,11 @@ namespace SenseSDKDemo
             #region List Games
 
             XmlDocument doc = new XmlDocument();
-            // Throws if <id>_games.xml is missing; Load does not catch this.
-            doc.Load(APP_PATH + "\\DATA\\" + worksonid + "_games.xml");
+            // A missing <id>_games.xml (its download failed) gives an empty list.
+            if (System.IO.File.Exists(APP_PATH + "\\DATA\\" + worksonid + "_games.xml"))
+            {
+                doc.Load(APP_PATH + "\\DATA\\" + worksonid + "_games.xml");
+            }
 
             XmlNodeList gamelist = doc.GetElementsByTagName("GAME");
             string[] GameArray = new string[gamelist.Count];
@@ -1345,8 +1367,11 @@ namespace SenseSDKDemo
             if (worksonid != USER_PSNID)
             {
                 XmlDocument doccomparer = new XmlDocument();
-                // Comparing with a friend requires the user's own games file to exist.
-                doccomparer.Load(APP_PATH + "\\DATA\\" + USER_PSNID + "_games.xml");
+                // Without the user's own games file, every game gets "Y: -".
+                if (System.IO.File.Exists(APP_PATH + "\\DATA\\" + USER_PSNID + "_games.xml"))
+                {
+                    doccomparer.Load(APP_PATH + "\\DATA\\" + USER_PSNID + "_games.xml");
+                }
                 XmlNodeList gamelistcomparer = doccomparer.GetElementsByTagName("GAME");
                 foundcomparer = gamelistcomparer.Count;
                 tmpcomparer = new string[gamelistcomparer.Count];
@@ -1520,12 +1545,17 @@ namespace SenseSDKDemo
         /// </summary>
         private void OnClickForceUpdate(object sender)
         {
-            download_info("BOTH", USER_PSNID);
+            bool downloaded = download_info("BOTH", USER_PSNID);
             load_base_info();
             senseListCtrl.Clear();
             senseListCtrl.BeginUpdate();
             draw_psnid_info(USER_PSNID, "USER");
             draw_core_options();
+            if (!downloaded)
+            {
+                // The old data stays on screen, so the update row says that the download failed.
+                (senseListCtrl["DataUpdate"] as SensePanelItem).SecondaryText = "Update failed. Connection: " + SYSTEM_CONNECTION_TYPE;
+            }
             senseListCtrl.EndUpdate();
         }
         
@@ -1931,8 +1961,8 @@ namespace SenseSDKDemo
 
         /// <summary>
         /// Endless polling loop on the background thread. It downloads every "UNPROCESSED" row in
-        /// both queues, marks each one "DONE", and waits 500 ms between passes. A download
-        /// exception is not caught and ends the thread.
+        /// both queues, marks each one "DONE", or "FAILED" when its download throws, so that it is
+        /// not tried again, and waits 500 ms between passes.
         /// </summary>
         public void BackgroundDownload()
         {
@@ -1947,8 +1977,15 @@ namespace SenseSDKDemo
                     {
                         if (THREAD_SYSTEM_DOWNLOAD_XML[loop, 4] == "UNPROCESSED")
                         {
-                            DownloadFile(THREAD_SYSTEM_DOWNLOAD_XML[loop, 2], THREAD_SYSTEM_DOWNLOAD_XML[loop, 1]);
-                            THREAD_SYSTEM_DOWNLOAD_XML[loop, 4] = "DONE";
+                            try
+                            {
+                                DownloadFile(THREAD_SYSTEM_DOWNLOAD_XML[loop, 2], THREAD_SYSTEM_DOWNLOAD_XML[loop, 1]);
+                                THREAD_SYSTEM_DOWNLOAD_XML[loop, 4] = "DONE";
+                            }
+                            catch
+                            {
+                                THREAD_SYSTEM_DOWNLOAD_XML[loop, 4] = "FAILED";
+                            }
                             // Reloads the user's base info after every XML row, including friend
                             // rows.
                             load_base_info();
@@ -1956,18 +1993,26 @@ namespace SenseSDKDemo
                     }
                 }
 
-                if (THREAD_SYSTEM_DOWNLOAD_THUMBS != null)
+                // The UI thread replaces this queue with arrays of other sizes, so each pass works on
+                // the array it started with.
+                string[,] thumbs = THREAD_SYSTEM_DOWNLOAD_THUMBS;
+                if (thumbs != null)
                 {
-                    for (int loop = 0; loop < THREAD_SYSTEM_DOWNLOAD_THUMBS.GetLength(0); loop++)
+                    for (int loop = 0; loop < thumbs.GetLength(0); loop++)
                     {
-                        if (THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 4] == "UNPROCESSED")
+                        if (thumbs[loop, 4] == "UNPROCESSED")
                         {
-                            DownloadFile(THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 2], THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 1]);
-                            // Looks up the row named in column 3; the result is not used.
-                            SensePanelItem panelx = senseListCtrl[THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 3]] as SensePanelItem;
-                            // Marked "DONE" only after DownloadFile returns; a failure throws
-                            // before this line.
-                            THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 4] = "DONE";
+                            try
+                            {
+                                DownloadFile(thumbs[loop, 2], thumbs[loop, 1]);
+                                // Looks up the row named in column 3; the result is not used.
+                                SensePanelItem panelx = senseListCtrl[thumbs[loop, 3]] as SensePanelItem;
+                                thumbs[loop, 4] = "DONE";
+                            }
+                            catch
+                            {
+                                thumbs[loop, 4] = "FAILED";
+                            }
                         }
                     }
                 }
@@ -1994,22 +2039,11 @@ namespace SenseSDKDemo
             ws = (HttpWebResponse)wr.GetResponse();
 
             Stream strResponse = ws.GetResponseStream();
-             // A target held open elsewhere (an avatar on screen) is refused before it is touched;
-             // any other is emptied first. If the download fails partway, a partial file remains,
-             // and later File.Exists checks treat it as cached.
-             FileStream fs;
-             try
-             {
-                 fs = new FileStream(localFile, FileMode.OpenOrCreate);
-             }
-             catch
-             {
-                 // The response is closed, or it keeps its connection and later downloads wait for it.
-                 strResponse.Close();
-                 throw;
-             }
-             fs.SetLength(0);
-
+            // The whole download is read before the target is touched, so a connection that drops
+            // partway leaves the old file (or none); the response is closed whatever happens.
+            MemoryStream data = new MemoryStream();
+            try
+            {
                 byte[] barrData = new byte[65536];
                 int iBytesRead = strResponse.Read(barrData, 0, barrData.Length);
 
@@ -2018,13 +2052,27 @@ namespace SenseSDKDemo
                         // DoEvents keeps the UI responsive during downloads on the UI thread; it
                         // is also called when running on the background thread.
                         Application.DoEvents();
-                        fs.Write(barrData, 0, iBytesRead);
+                        data.Write(barrData, 0, iBytesRead);
                         iBytesRead = strResponse.Read(barrData, 0, barrData.Length);
                     }
-
+                // Mono ends the read quietly when the connection drops before the announced length.
+                if (ws.ContentLength >= 0 && data.Length < ws.ContentLength)
+                {
+                    throw new IOException("The connection closed before the download was complete");
+                }
+            }
+            finally
+            {
                 strResponse.Close();
-                fs.Close();
-           
+                ws.Close();
+            }
+             // A target held open elsewhere (an avatar on screen) is refused before it is touched;
+             // any other is emptied first.
+             using (FileStream fs = new FileStream(localFile, FileMode.OpenOrCreate))
+             {
+                 fs.SetLength(0);
+                 data.WriteTo(fs);
+             }
         }
 
         // Checks that a file path lies below the DATA folder and contains no parent-folder segments
@@ -2231,7 +2279,7 @@ namespace SenseSDKDemo
                 USER_CELL_DOWNLOAD_TROPHY_THUMBS = ctdtt;
                 
                 // A new PSN ID resets the shown statistics. Base data is fetched only if no cached
-                // file exists, and load_base_info throws if the download failed.
+                // file exists; if the download failed, the statistics stay reset.
                 if (USER_PSNID != psnidt)
                 {
                     USER_LEVEL = "-";
@@ -2369,8 +2417,7 @@ namespace SenseSDKDemo
         
         private void DesktopConnection_Changed(object sender, Microsoft.WindowsMobile.Status.ChangeEventArgs args)
         {
-            // Only a rise above zero changes the type. When a connection drops, the old type stays
-            // until another change event arrives.
+            // A rise above zero makes this the type; a drop leaves it to the links still up.
             if (Microsoft.WindowsMobile.Status.SystemState.ConnectionsDesktopCount > 0)
             {
                 SYSTEM_CONNECTION_TYPE = "DESKTOP";
@@ -2383,6 +2430,10 @@ namespace SenseSDKDemo
                 }
                 catch { }
                 finally { }
+            }
+            else
+            {
+                Connection_Dropped();
             }
         }
         
@@ -2398,6 +2449,10 @@ namespace SenseSDKDemo
                 }
                 catch { }
                 finally { }
+            }
+            else
+            {
+                Connection_Dropped();
             }
             
         }
@@ -2415,6 +2470,28 @@ namespace SenseSDKDemo
                 catch { }
                 finally { }
             }
+            else
+            {
+                Connection_Dropped();
+            }
+        }
+
+        /// <summary>
+        /// After a connection drops, the type is taken from the links still up, in the order
+        /// Subscribe checks them, and the "DataUpdate" row is rewritten.
+        /// </summary>
+        private void Connection_Dropped()
+        {
+            SYSTEM_CONNECTION_TYPE = Microsoft.WindowsMobile.Status.SystemState.ConnectionsNetworkCount > 0 ? "WLAN"
+                : Microsoft.WindowsMobile.Status.SystemState.ConnectionsDesktopCount > 0 ? "DESKTOP"
+                : Microsoft.WindowsMobile.Status.SystemState.ConnectionsCellularCount > 0 ? "GPRS" : "unknown";
+            try
+            {
+                SensePanelItem panelx = senseListCtrl["DataUpdate"] as SensePanelItem;
+                panelx.SecondaryText = "Current connection: " + SYSTEM_CONNECTION_TYPE;
+            }
+            catch { }
+            finally { }
         }
         #endregion
 	

@@ -16,14 +16,15 @@ namespace SenseSDKDemo.Tests
             {
                 app.Settings("Alice", "CELLAUTOSYNCUSER", "CELLAUTOSYNCFRIENDS", "CELLDOWNLOADGAMETHUMBS");
                 app.Base("Alice", "1", "0", "0", "0", "0", "0");
-                File.WriteAllText(app.Data("Alice_friends.xml"), "<DATA><FRIEND>Bob</FRIEND></DATA>");
+                File.WriteAllText(app.Data("Alice_friends.xml"), "<DATA><FRIEND>Bob</FRIEND><FRIEND>Nobody</FRIEND></DATA>");
                 frmListDemo form = app.Start();
 
                 string[,] queue = form.THREAD_SYSTEM_DOWNLOAD_XML;
-                Assert.Equal(new[] { "Alice_base.xml", "Alice_games.xml", "Bob_base.xml", "Bob_games.xml" },
+                Assert.Equal(new[] { "Alice_base.xml", "Alice_games.xml", "Bob_base.xml", "Bob_games.xml", "Nobody_base.xml", "Nobody_games.xml" },
                     Enumerable.Range(0, queue.GetLength(0)).Select(row => Path.GetFileName(queue[row, 2].Replace('\\', '/'))));
                 Assert.Equal("http://trophydata.example/ttg_gamelist.php?id=Bob", queue[3, 1]);
-                Driver.WaitFor(() => Enumerable.Range(0, 4).All(row => queue[row, 4] == "DONE"));
+                // A player the service does not know fails without ending the program.
+                Driver.WaitFor(() => Enumerable.Range(0, 6).All(row => queue[row, 4] == (row < 4 ? "DONE" : "FAILED")));
                 Driver.WaitFor(() => form.THREAD_SYSTEM_DOWNLOAD_THUMBS[0, 4] == "DONE");
 
                 Assert.Equal("7", form.USER_LEVEL);
@@ -66,16 +67,27 @@ namespace SenseSDKDemo.Tests
             using (Driver app = new Driver())
             {
                 app.Start();
+                int wlan = SystemState.ConnectionsNetworkCount;
                 try
                 {
                     SystemState.ConnectionsDesktopCount = 1;
 
                     Assert.Equal("DESKTOP", app.Form.SYSTEM_CONNECTION_TYPE);
                     Assert.Equal("Current connection: DESKTOP", app.Item("DataUpdate").SecondaryText);
+
+                    // WLAN drops while the cellular link is up: the type falls back to it.
+                    SystemState.ConnectionsDesktopCount = 0;
+                    SystemState.ConnectionsCellularCount = 1;
+                    SystemState.ConnectionsNetworkCount = 1;
+                    Assert.Equal("WLAN", app.Form.SYSTEM_CONNECTION_TYPE);
+                    SystemState.ConnectionsNetworkCount = 0;
+                    Assert.Equal("Current connection: GPRS", app.Item("DataUpdate").SecondaryText);
                 }
                 finally
                 {
                     SystemState.ConnectionsDesktopCount = 0;
+                    SystemState.ConnectionsCellularCount = 0;
+                    SystemState.ConnectionsNetworkCount = wlan;
                 }
             }
         }

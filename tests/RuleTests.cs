@@ -3,7 +3,10 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace SenseSDKDemo.Tests
@@ -38,6 +41,48 @@ namespace SenseSDKDemo.Tests
                     Assert.Throws<ArgumentException>(() => form.DownloadFile(target, url));
                 }
                 Assert.Throws<WebException>(() => form.DownloadFile(form.APP_PATH + "\\DATA\\GAME\\x.png", url));
+            }
+        }
+
+        [Fact]
+        public void DownloadFileKeepsTheOldFileWhenTheConnectionDrops()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            Thread answer = new Thread(() =>
+            {
+                using (TcpClient client = server.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    StreamReader request = new StreamReader(stream);
+                    while (!string.IsNullOrEmpty(request.ReadLine()))
+                    {
+                    }
+                    // The body is cut short of its announced length, as when the connection drops.
+                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100\r\n\r\n<DATA>");
+                    stream.Write(head, 0, head.Length);
+                }
+            });
+            answer.IsBackground = true;
+            answer.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
+            try
+            {
+                using (Driver app = new Driver())
+                using (frmListDemo form = new frmListDemo())
+                {
+                    form.APP_PATH = app.AppPath;
+                    string games = File.ReadAllText(app.Data("-_games.xml"));
+
+                    Assert.Throws<IOException>(() => form.DownloadFile(app.AppPath + "\\DATA\\-_games.xml", "http://trophydata.example/ttg_gamelist.php?id=-"));
+                    Assert.Equal(games, File.ReadAllText(app.Data("-_games.xml")));
+                }
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                server.Stop();
             }
         }
 

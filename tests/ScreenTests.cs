@@ -155,6 +155,14 @@ namespace SenseSDKDemo.Tests
                 app.Type("Bob");
                 app.Click("AddButton");
                 Assert.Equal("[ Bob ] already in Friend-List", TextboxText(app, "FRIENDADDREM_input"));
+
+                // A friend the service does not know: no data, and an empty games list.
+                app.Type("Nobody");
+                app.Click("AddButton");
+                Assert.Equal("LVL ?  ?%  ? B  ? S  ? G  ? P", app.Item("PSNIDNobody").SecondaryText);
+                app.Click("PSNIDNobody");
+                Assert.Equal("List of Nobodys Trophy-Games", app.Item("GameList").PrimaryText);
+                Assert.Null(app.Item("GAME0"));
             }
         }
 
@@ -163,10 +171,14 @@ namespace SenseSDKDemo.Tests
         {
             using (Driver app = Driver.Alice())
             {
-                File.WriteAllText(app.Data("Alice_friends.xml"), "<DATA><FRIEND>Bob</FRIEND></DATA>");
                 app.Start();
                 app.Click("Friends");
                 app.Click("OPTIONS");
+                app.Type("Bob");
+                app.Click("RemButton");
+                Assert.Equal("[ Bob ] not in Friend-List", TextboxText(app, "FRIENDADDREM_input"));
+
+                File.WriteAllText(app.Data("Alice_friends.xml"), "<DATA><FRIEND>Bob</FRIEND></DATA>");
                 app.Type("Bob");
                 app.Click("RemButton");
 
@@ -229,6 +241,18 @@ namespace SenseSDKDemo.Tests
                 Assert.Equal(9, System.Xml.Linq.XElement.Parse(settings).Elements().Count());
                 Assert.Equal("LVL 3  42%  2 B  1 S  0 G  0 P", app.Item("PSNIDBob").SecondaryText);
                 Assert.NotNull(app.Item("Games"));
+
+                // An ID the service does not know: no statistics, a failed update says so, and the
+                // program starts again with that ID.
+                app.Click("Settings");
+                app.Type("Nobody");
+                app.Back();
+                Assert.Equal("LVL -  -%  - B  - S  - G  - P", app.Item("PSNIDNobody").SecondaryText);
+                app.Click("DataUpdate");
+                Assert.StartsWith("Update failed.", app.Item("DataUpdate").SecondaryText);
+                app.Form.Dispose();
+                app.Start();
+                Assert.NotNull(app.Item("PSNIDNobody"));
             }
         }
     }
