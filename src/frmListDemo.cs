@@ -2064,7 +2064,6 @@ namespace SenseSDKDemo
             finally
             {
                 strResponse.Close();
-                ws.Close();
             }
              // A target held open elsewhere (an avatar on screen) is refused before it is touched;
              // any other is emptied first.
