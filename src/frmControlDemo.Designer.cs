@@ -32,7 +32,7 @@ namespace SenseSDKDemo
             InitializeComponent();
         }
 
-        private void frmTabControlDemo_Load(object sender, EventArgs e)
+        private void frmControlDemo_Load(object sender, EventArgs e)
         {
             StedySoft.SenseSDK.SIP.Enable(this.senseTextboxControl1.Handle);
             
@@ -248,7 +248,7 @@ namespace SenseSDKDemo
             this.Menu = this.mnuMain;
             this.Name = "frmControlDemo";
             this.Text = "SenseSDK Demo";
-            this.Load += new System.EventHandler(this.frmTabControlDemo_Load);
+            this.Load += new System.EventHandler(this.frmControlDemo_Load);
             this.ResumeLayout(false);
 
         }
