@@ -195,7 +195,7 @@ namespace SenseSDKDemo
             string[] friendarray;
             int loopcount;
             int internaldownloadcounter;
-            string[,] tmponetwo;
+            string[,] userrows;
             int loop2;
 
             // if user folder is not present, create it
@@ -248,17 +248,17 @@ namespace SenseSDKDemo
                     if (THREAD_SYSTEM_DOWNLOAD_XML != null)
                     {
                         // resize thread array
-                        tmponetwo = THREAD_SYSTEM_DOWNLOAD_XML;
+                        userrows = THREAD_SYSTEM_DOWNLOAD_XML;
                         // Each friend needs two rows (base and games), plus the user's two rows at
                         // the front. For example, 3 friends give 3*2+2 = 8 rows, with friends
                         // starting at index 2.
                         THREAD_SYSTEM_DOWNLOAD_XML = new string[xmltemplist.Count * 2 + 2, 5];
-                        THREAD_SYSTEM_DOWNLOAD_XML[0, 1] = tmponetwo[0, 1];
-                        THREAD_SYSTEM_DOWNLOAD_XML[0, 2] = tmponetwo[0, 2];
-                        THREAD_SYSTEM_DOWNLOAD_XML[0, 4] = tmponetwo[0, 4];
-                        THREAD_SYSTEM_DOWNLOAD_XML[1, 1] = tmponetwo[1, 1];
-                        THREAD_SYSTEM_DOWNLOAD_XML[1, 2] = tmponetwo[1, 2];
-                        THREAD_SYSTEM_DOWNLOAD_XML[1, 4] = tmponetwo[1, 4];
+                        THREAD_SYSTEM_DOWNLOAD_XML[0, 1] = userrows[0, 1];
+                        THREAD_SYSTEM_DOWNLOAD_XML[0, 2] = userrows[0, 2];
+                        THREAD_SYSTEM_DOWNLOAD_XML[0, 4] = userrows[0, 4];
+                        THREAD_SYSTEM_DOWNLOAD_XML[1, 1] = userrows[1, 1];
+                        THREAD_SYSTEM_DOWNLOAD_XML[1, 2] = userrows[1, 2];
+                        THREAD_SYSTEM_DOWNLOAD_XML[1, 4] = userrows[1, 4];
                         // Offset where friend rows start: 2 after the user's rows, or 0 when the
                         // user was not queued.
                         internaldownloadcounter = 2;
@@ -589,7 +589,7 @@ namespace SenseSDKDemo
             }
             // The pattern splits on "###" only where a word character comes next, so a field
             // starting with a non-word character stays joined to the field before it.
-            Regex spitstring = new Regex(@"\###\b");
+            Regex splitstring = new Regex(@"\###\b");
             for (int loop1 = 0; loop1 < GameArray.Length; ++loop1)
             {
                 // For each position loop1, later entries are swapped in whenever they should come
@@ -598,8 +598,8 @@ namespace SenseSDKDemo
                 for (int loop2 = GameArray.Length - 1; loop2 > loop1; --loop2)
                 {
                     // split all
-                    string[] slice1 = spitstring.Split(GameArray[loop1]);
-                    string[] slice2 = spitstring.Split(GameArray[loop2]);
+                    string[] slice1 = splitstring.Split(GameArray[loop1]);
+                    string[] slice2 = splitstring.Split(GameArray[loop2]);
                     int found = 0;
                     // compare
                     if (forwhat == "ALPHA")
@@ -1122,7 +1122,7 @@ namespace SenseSDKDemo
                 }
 
                 senseListCtrl.AddItem(new SensePanelDividerItem("TrophyList", "Trophy-List"));
-                Regex spitstring = new Regex(@"\###");
+                Regex splitstring = new Regex(@"\###");
                 string[,] tempthumbarray = new string[trophylist.Count + 1, 5];
                 // Replaces the thumbnail queue, dropping pending avatar rows. No rows are added to
                 // it here.
@@ -1130,7 +1130,7 @@ namespace SenseSDKDemo
                 for (int loop = 0; loop < trophylist.Count ; loop++)
                 {
 
-                    string[] tmp = spitstring.Split(GameArray[loop]);
+                    string[] tmp = splitstring.Split(GameArray[loop]);
                     SensePanelItem panelItemx = new SensePanelItem("TROPHY" + loop);
                     panelItemx.ButtonAnimation = _buttonAnimation;
                     panelItemx.Height = Convert.ToInt32(panelItemx.Height * 1.2);
@@ -1140,16 +1140,16 @@ namespace SenseSDKDemo
                         
                     
                     panelItemx.PrimaryText = tmp[1];
-                    string secztext = tmp[2];
+                    string description = tmp[2];
 
                     if (user != USER_PSNID && NoXmlDoc == 0)
                     {
-                        secztext = tmp[2];
+                        description = tmp[2];
                         int foundt = 0;
                         // Finds the user's matching trophy by name; foundt is not used afterwards.
                         for (int loop2 = 0; loop2 < foundcomparer; loop2++)
                         {
-                            tmpsplit = spitstring.Split(tmpcomparer[loop2]);
+                            tmpsplit = splitstring.Split(tmpcomparer[loop2]);
 
                             if (tmp[1] == tmpsplit[1])
                             {
@@ -1162,13 +1162,13 @@ namespace SenseSDKDemo
                     }
                     // Descriptions of 79 characters or more are cut to 77 plus "...", 80 in all.
                     // For example, 100 characters become 77 + "...".
-                    if (secztext.Length < 79)
+                    if (description.Length < 79)
                     {
-                        panelItemx.SecondaryText = secztext;
+                        panelItemx.SecondaryText = description;
                     }
                     else
                     {
-                        panelItemx.SecondaryText = secztext.Substring(0, 77) + "...";
+                        panelItemx.SecondaryText = description.Substring(0, 77) + "...";
                     }
 
                     string qualitysuf = "";
@@ -1238,7 +1238,7 @@ namespace SenseSDKDemo
                             {
                                 for (int loop2 = 0; loop2 < tmpcomparer.Length; loop2++)
                                 {
-                                    string[] ownsplit = spitstring.Split(tmpcomparer[loop2]);
+                                    string[] ownsplit = splitstring.Split(tmpcomparer[loop2]);
 
                                     if (ownsplit[1] == tmp[1])
                                     {
@@ -1293,32 +1293,32 @@ namespace SenseSDKDemo
         /// </summary>
         private void add_to_thumb_list(string source,string target)
         {
-            string[,] tmpthumbner;
+            string[,] newthumbs;
             if (THREAD_SYSTEM_DOWNLOAD_THUMBS != null)
             {
-                tmpthumbner = new string[THREAD_SYSTEM_DOWNLOAD_THUMBS.GetLength(0) + 1, 5];
+                newthumbs = new string[THREAD_SYSTEM_DOWNLOAD_THUMBS.GetLength(0) + 1, 5];
             }
             else
             {
-                tmpthumbner = new string[1, 5];
+                newthumbs = new string[1, 5];
             }
             // Same grouping as the autosync checks: the cellular setting alone is enough, whatever
             // the connection.
             if ((USER_WLAN_DOWNLOAD_GAME_THUMBS == 1 && (SYSTEM_CONNECTION_TYPE == "WLAN" || SYSTEM_CONNECTION_TYPE == "DESKTOP")) || (USER_CELL_DOWNLOAD_GAME_THUMBS == 1))
             {
-                for (int loop = 0; loop < tmpthumbner.GetLength(0) - 1; loop++)
+                for (int loop = 0; loop < newthumbs.GetLength(0) - 1; loop++)
                 {
-                    tmpthumbner[loop, 1] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 1];
-                    tmpthumbner[loop, 2] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 2];
-                    tmpthumbner[loop, 3] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 3];
-                    tmpthumbner[loop, 4] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 4];
+                    newthumbs[loop, 1] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 1];
+                    newthumbs[loop, 2] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 2];
+                    newthumbs[loop, 3] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 3];
+                    newthumbs[loop, 4] = THREAD_SYSTEM_DOWNLOAD_THUMBS[loop, 4];
                 }
-                tmpthumbner[tmpthumbner.GetLength(0) - 1, 1] = source;
-                tmpthumbner[tmpthumbner.GetLength(0) - 1, 2] = target;
-                tmpthumbner[tmpthumbner.GetLength(0) - 1, 4] = "UNPROCESSED";
+                newthumbs[newthumbs.GetLength(0) - 1, 1] = source;
+                newthumbs[newthumbs.GetLength(0) - 1, 2] = target;
+                newthumbs[newthumbs.GetLength(0) - 1, 4] = "UNPROCESSED";
                 // Assigning the new array in one step means the download thread sees either the
                 // old or the new array. Any change made to the old array in between is lost.
-                THREAD_SYSTEM_DOWNLOAD_THUMBS = tmpthumbner;              
+                THREAD_SYSTEM_DOWNLOAD_THUMBS = newthumbs;              
 
             }
         }
@@ -1381,7 +1381,7 @@ namespace SenseSDKDemo
                 }
             }
             senseListCtrl.AddItem(new SensePanelDividerItem("GameList", "List of " + worksonid + "s Trophy-Games"));
-            Regex spitstring = new Regex(@"\###");
+            Regex splitstring = new Regex(@"\###");
            
 
             string[,] tempthumbarray = new string[gamelist.Count +1, 5];
@@ -1390,7 +1390,7 @@ namespace SenseSDKDemo
             THREAD_SYSTEM_DOWNLOAD_THUMBS = tempthumbarray;
             for (int loop = 0; loop < gamelist.Count ; loop++)
             {
-                string[] tmp = spitstring.Split(GameArray[loop]);
+                string[] tmp = splitstring.Split(GameArray[loop]);
                 SensePanelItem panelItemx = new SensePanelItem("GAME" + loop.ToString());
                 panelItemx.ButtonAnimation = _buttonAnimation;
                 // The two ifs with two elses form nested branches. A cached image is shown
@@ -1437,7 +1437,7 @@ namespace SenseSDKDemo
 
                     for (int loop2 = 0; loop2 < foundcomparer; loop2++)
                     {
-                        tmpsplit = spitstring.Split(tmpcomparer[loop2]);
+                        tmpsplit = splitstring.Split(tmpcomparer[loop2]);
 
                         if (tmp[1] == tmpsplit[1])
                         {
