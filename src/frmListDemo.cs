@@ -26,8 +26,6 @@ namespace SenseSDKDemo
     /// </summary>
     public class frmListDemo : System.Windows.Forms.Form
     {
-        // A handle to the current form
-        private frmListDemo myForm = null;
         // A 2d array of strings containing all files needed in the thread
         public string[,] THREAD_SYSTEM_DOWNLOAD_THUMBS = null;
         /// <summary>
@@ -578,15 +576,6 @@ namespace SenseSDKDemo
         private string[] sort_array(string[] GameArray,string forwhat)
         {
             // using bubble-sort algorithm
-            int sortgroup = 0;
-            if (forwhat == "ALPHA")
-            {
-                sortgroup = 1;
-            }
-            else if (forwhat == "PROGRESS")
-            {
-                sortgroup = 2;
-            }
             // The pattern splits on "###" only where a word character comes next, so a field
             // starting with a non-word character stays joined to the field before it.
             Regex splitstring = new Regex(@"\###\b");
@@ -1075,8 +1064,6 @@ namespace SenseSDKDemo
                     XmlElement root = doc.CreateElement("DATA");
                     doc.InsertBefore(xmldecl, doc.DocumentElement);
                     doc.AppendChild(root);
-
-                    XmlElement trophyelement = doc.CreateElement("TROPHY");
 
                     NoXmlDoc = 1;
                 }
